@@ -2,7 +2,7 @@ using HarmonyLib;
 using Player;
 using UnityEngine;
 
-namespace Expansions.Patches.ToolAbility;
+namespace XpExpansions.Patches.ToolAbility;
 
 /// <summary>
 /// Routes the local player's non-consumable mine deployers into the handler.

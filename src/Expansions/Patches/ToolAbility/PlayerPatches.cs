@@ -2,7 +2,7 @@ using HarmonyLib;
 using Player;
 using UnityEngine;
 
-namespace Expansions.Patches.ToolAbility;
+namespace XpExpansions.Patches.ToolAbility;
 
 internal static class PlayerPatches
 {

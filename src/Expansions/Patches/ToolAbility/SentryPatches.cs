@@ -1,6 +1,6 @@
 using HarmonyLib;
 
-namespace Expansions.Patches.ToolAbility;
+namespace XpExpansions.Patches.ToolAbility;
 
 internal static class SentryPatches
 {
