@@ -271,7 +271,6 @@ public struct Color
     public static Color black => new(0, 0, 0);
     public static Color white => new(1, 1, 1);
     public static Color cyan => new(0, 1, 1);
-    public override string ToString() => $"RGBA({r:0.##}, {g:0.##}, {b:0.##}, {a:0.##})";
 }
 
 public struct Rect
