@@ -66,12 +66,13 @@ public class DoubleJumpTests
     }
 
     [Theory]
-    [InlineData(PlayerLocomotion.PLOC_State.Jump, 25)]
-    [InlineData(PlayerLocomotion.PLOC_State.Fall, 25)]
-    [InlineData(PlayerLocomotion.PLOC_State.Stand, 20)]
-    public void FallDamage_IsSkippedForPlayersInTheJumpAndFallStates(PlayerLocomotion.PLOC_State state, float health)
+    [InlineData(0, PlayerLocomotion.PLOC_State.Jump, 25)]
+    [InlineData(0, PlayerLocomotion.PLOC_State.Fall, 25)]
+    [InlineData(0, PlayerLocomotion.PLOC_State.Stand, 20)]
+    [InlineData(8, PlayerLocomotion.PLOC_State.Fall, 20)]
+    public void FallDamage_IsSkippedForPlayersInTheJumpAndFallStates_OnceUnlocked(uint layoutId, PlayerLocomotion.PLOC_State state, float health)
     {
-        var player = Game.Start(8, 0);
+        var player = Game.Start(layoutId, 0);
         player.Locomotion.m_currentStateEnum = state;
 
         player.Damage.FallDamage(5);
@@ -82,7 +83,7 @@ public class DoubleJumpTests
     [Fact]
     public void FallDamage_LandingAFall_HurtsNoPlayer_AndKeepsHurtingOthers()
     {
-        var player = Game.Start(8, 0);
+        var player = Game.Start(0, 0);
         player.transform.position = new(0, 12, 0);
         Game.Hold(InputAction.Run, 40);
         Assert.Equal(PlayerLocomotion.PLOC_State.Run, player.Locomotion.m_currentStateEnum);

@@ -1,5 +1,6 @@
 using HarmonyLib;
 using Player;
+using XpExpansions.Manager;
 
 namespace Expansions.Patches.DoubleJump;
 
@@ -10,8 +11,8 @@ internal static class FallDamagePatches
     [HarmonyPatch(typeof(Dam_SyncedDamageBase), nameof(Dam_SyncedDamageBase.FallDamage))]
     private static bool FallDamage(Dam_SyncedDamageBase __instance)
     {
-        // Non-player damage bases keep the game's fall damage.
-        if (__instance.DamageBaseOwner != DamageBaseOwnerType.Player)
+        // Non-player damage bases keep the game's fall damage, and so do players until double jump is unlocked.
+        if (__instance.DamageBaseOwner != DamageBaseOwnerType.Player || !DoubleJumpManager.DoubleJumpUnlocked)
             return true;
 
         var player = __instance.GetBaseAgent().Cast<PlayerAgent>();
