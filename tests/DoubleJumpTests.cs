@@ -14,8 +14,8 @@ public class DoubleJumpTests
     private static PlayerLocomotion RunAndJump(uint layoutId)
     {
         var player = Game.Start(layoutId, 0);
-        Game.Hold(InputAction.Run, 2);
-        Game.Tap(InputAction.Jump);
+        GameSession.Hold(InputAction.Run, 2);
+        GameSession.Tap(InputAction.Jump);
         GameSession.Frames(10);
         return player.Locomotion;
     }
@@ -26,15 +26,15 @@ public class DoubleJumpTests
         var locomotion = RunAndJump(0);
         Assert.Equal(PlayerLocomotion.PLOC_State.Fall, locomotion.m_currentStateEnum);
 
-        Game.Tap(InputAction.Jump);
+        GameSession.Tap(InputAction.Jump);
         Assert.Equal(JumpVelocity, locomotion.VerticalVelocity.y);
-        Game.Tap(InputAction.Jump);
+        GameSession.Tap(InputAction.Jump);
         Assert.True(locomotion.VerticalVelocity.y < JumpVelocity);
 
-        Game.Hold(InputAction.Run, 40);
-        Game.Tap(InputAction.Jump);
+        GameSession.Hold(InputAction.Run, 40);
+        GameSession.Tap(InputAction.Jump);
         GameSession.Frames(2);
-        Game.Tap(InputAction.Jump);
+        GameSession.Tap(InputAction.Jump);
         Assert.Equal(JumpVelocity, locomotion.VerticalVelocity.y);
     }
 
@@ -43,7 +43,7 @@ public class DoubleJumpTests
     {
         var locomotion = RunAndJump(8);
 
-        Game.Tap(InputAction.Jump);
+        GameSession.Tap(InputAction.Jump);
 
         Assert.Equal(PlayerLocomotion.PLOC_State.Fall, locomotion.m_currentStateEnum);
         Assert.True(locomotion.VerticalVelocity.y < 0);
@@ -56,12 +56,12 @@ public class DoubleJumpTests
 
         InputMapper.Press(InputAction.Crouch);
         GameSession.Frames();
-        Game.Tap(InputAction.Jump);
+        GameSession.Tap(InputAction.Jump);
         InputMapper.Release(InputAction.Crouch);
         Assert.Equal(JumpVelocity + DoubleJumpManager.ActiveConfig.SuperJumpVelocity, locomotion.VerticalVelocity.y);
 
-        Game.Hold(InputAction.Run, 60);
-        Game.Tap(InputAction.Jump);
+        GameSession.Hold(InputAction.Run, 60);
+        GameSession.Tap(InputAction.Jump);
         Assert.Equal(JumpVelocity, locomotion.VerticalVelocity.y);
     }
 
@@ -85,7 +85,7 @@ public class DoubleJumpTests
     {
         var player = Game.Start(0, 0);
         player.transform.position = new(0, 12, 0);
-        Game.Hold(InputAction.Run, 40);
+        GameSession.Hold(InputAction.Run, 40);
         Assert.Equal(PlayerLocomotion.PLOC_State.Run, player.Locomotion.m_currentStateEnum);
         Assert.Equal(25, player.Damage.Health);
 

@@ -50,15 +50,6 @@ public static class Game
         return player;
     }
 
-    public static void Hold(InputAction action, int frames)
-    {
-        InputMapper.Press(action);
-        GameSession.Frames(frames);
-        InputMapper.Release(action);
-    }
-
-    public static void Tap(InputAction action) => Hold(action, 1);
-
     public static BackpackItem Tool(PlayerAgent player)
     {
         PlayerBackpackManager.GetBackpack(player.Owner).TryGetBackpackItem(InventorySlot.GearClass, out var item);

@@ -16,7 +16,7 @@ public class ToolAbilityTests
     {
         player.Inventory.Wield(InventorySlot.GearClass);
         Aim(player, new(0, 0, 2), Vector3.up);
-        Game.Tap(InputAction.Fire);
+        GameSession.Tap(InputAction.Fire);
         return Object.FindObjectsOfType<SentryGunInstance>().Single();
     }
 
@@ -27,9 +27,9 @@ public class ToolAbilityTests
         player.transform.position = new(9, 0, 0);
         player.Inventory.Wield(InventorySlot.GearClass);
         Aim(player, new(8, 0, 2), Vector3.up);
-        Game.Tap(InputAction.Fire);
+        GameSession.Tap(InputAction.Fire);
         Aim(player, new(7, 0, -1), Vector3.up);
-        Game.Tap(InputAction.Fire);
+        GameSession.Tap(InputAction.Fire);
         return (player, Object.FindObjectsOfType<MineDeployerInstance>());
     }
 
@@ -62,8 +62,8 @@ public class ToolAbilityTests
         var player = Game.Start(Game.Layout, 9);
         var sentry = PlaceSentry(player);
 
-        Game.Hold(InputAction.Use, 12);
-        Game.Tap(InputAction.Use);
+        GameSession.Hold(InputAction.Use, 12);
+        GameSession.Tap(InputAction.Use);
         GameSession.Frames(40);
 
         Assert.True(sentry != null);
@@ -74,16 +74,16 @@ public class ToolAbilityTests
     public void SentryRecall_DoesNothing_WithTheAbilityOff_AndWaitsOutOfFpsFocus()
     {
         var sentry = PlaceSentry(Game.Start(Game.Layout, 1));
-        Game.Hold(InputAction.Use, 60);
+        GameSession.Hold(InputAction.Use, 60);
         Assert.True(sentry != null);
 
         sentry = PlaceSentry(Game.Start(Game.Layout, 9));
         FocusStateManager.CurrentState = eFocusState.Map;
-        Game.Hold(InputAction.Use, 60);
+        GameSession.Hold(InputAction.Use, 60);
         Assert.True(sentry != null);
 
         FocusStateManager.CurrentState = eFocusState.FPS;
-        Game.Hold(InputAction.Use, 30);
+        GameSession.Hold(InputAction.Use, 30);
         Assert.True(sentry == null);
     }
 
@@ -93,7 +93,7 @@ public class ToolAbilityTests
         var player = Game.Start(Game.Layout, 9, asMaster: false);
         var sentry = PlaceSentry(player);
 
-        Game.Hold(InputAction.Use, 30);
+        GameSession.Hold(InputAction.Use, 30);
         var (eventName, packet, target) = NetworkAPI.Sent.Single();
         Assert.Same(SNet.Master, target);
         Assert.True(sentry != null);
@@ -116,7 +116,7 @@ public class ToolAbilityTests
 
         Assert.True(player.Inventory.Wield(InventorySlot.GearStandard));
         Assert.True(player.Inventory.Wield(InventorySlot.GearClass));
-        Game.Hold(InputAction.GearSync, 30);
+        GameSession.Hold(InputAction.GearSync, 30);
 
         Assert.All(mines, mine => Assert.True(mine == null));
         Assert.Equal(2, Game.Ammo(player, AmmoType.ClassTool));

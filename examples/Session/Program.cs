@@ -54,18 +54,11 @@ float HoldUntil(InputAction action, Func<bool> done)
     return frames * GameSession.FrameTime;
 }
 
-void Tap(InputAction action)
-{
-    InputMapper.Press(action);
-    GameSession.Frames();
-    InputMapper.Release(action);
-}
-
 Show("Spawned");
 
 player.Inventory.Wield(InventorySlot.GearClass);
 Aim(new(0, 0, 2), Vector3.up);
-Tap(InputAction.Fire);
+GameSession.Tap(InputAction.Fire);
 GameSession.Frames();
 Show("Sentry placed");
 
@@ -79,9 +72,9 @@ GameSession.EquipClassTool(player, mineDeployer: true);
 player.transform.position = new(9, 0, 0);
 player.Inventory.Wield(InventorySlot.GearClass);
 Aim(new(8, 0, 2), Vector3.up);
-Tap(InputAction.Fire);
+GameSession.Tap(InputAction.Fire);
 Aim(new(7, 0, -1), Vector3.up);
-Tap(InputAction.Fire);
+GameSession.Tap(InputAction.Fire);
 GameSession.Frames();
 Show("Two mines placed");
 
@@ -101,17 +94,17 @@ seconds = HoldUntil(InputAction.GearSync, () => Object.FindObjectsOfType<MineDep
 Show($"GearSync held {seconds} s to recall the mines");
 
 HoldUntil(InputAction.Run, () => player.Locomotion.m_currentStateEnum == PlayerLocomotion.PLOC_State.Run);
-Tap(InputAction.Jump);
+GameSession.Tap(InputAction.Jump);
 GameSession.Frames(6);
 Show("Ran, jumped");
-Tap(InputAction.Jump);
+GameSession.Tap(InputAction.Jump);
 Show("Jump pressed in the air");
 HoldUntil(InputAction.Run, () => player.Locomotion.m_currentStateEnum == PlayerLocomotion.PLOC_State.Run);
 Show("Landed");
 
 InputMapper.Press(InputAction.Crouch);
 GameSession.Frames();
-Tap(InputAction.Jump);
+GameSession.Tap(InputAction.Jump);
 InputMapper.Release(InputAction.Crouch);
 Show("Jump pressed while crouching");
 HoldUntil(InputAction.Run, () => player.Locomotion.m_currentStateEnum == PlayerLocomotion.PLOC_State.Run);

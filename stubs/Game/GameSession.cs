@@ -82,6 +82,15 @@ public static class GameSession
         }
     }
 
+    public static void Hold(InputAction action, int frames)
+    {
+        InputMapper.Press(action);
+        Frames(frames);
+        InputMapper.Release(action);
+    }
+
+    public static void Tap(InputAction action) => Hold(action, 1);
+
     public static void ReachLevel(PlayerAgent player, int levelNumber) => LevelExtensions.LevelReached(player, levelNumber);
 
     public static void CleanupLevel() => LevelAPI.LevelCleanup();
