@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Expansions.Information.PackConverter;
+namespace Expansions.Information.ToolAbility;
 
 /// <summary>
 /// Tool ability settings for one level layout, with per-level ability switches.
