@@ -46,11 +46,11 @@ public class ToolAbilityHandler : MonoBehaviour
     {
         if (s_interactPrompt == null)
         {
-            s_interactPrompt = ((GuiLayer)GuiManager.InteractionLayer)
+            s_interactPrompt = GuiManager.InteractionLayer
             .AddRectComp("Gui/Player/PUI_InteractionPrompt_CellUI", GuiAnchor.BotLeft, new(0, 0), null)
             .Cast<PUI_InteractionPrompt>();
 
-            s_interactPrompt.transform.localPosition = new(0, -360, 0); s_interactPromptBars = new();
+            s_interactPrompt.transform.localPosition = new(0, -360, 0);
             s_interactPromptBars.Item1 = s_interactPrompt.transform.GetChild(2).gameObject;
             s_interactPromptBars.Item2 = s_interactPrompt.transform.GetChild(3).gameObject;
             s_interactPromptBars.Item1.SetActive(false);
@@ -139,7 +139,7 @@ public class ToolAbilityHandler : MonoBehaviour
             OnDeployerDespawn();
             return;
         }
-        var active = _mineDeployer!.isActiveAndEnabled;
+        var active = _mineDeployer.isActiveAndEnabled;
 
         if (ToolAbilityManager.ActiveAbility.MineRecall)
         {
